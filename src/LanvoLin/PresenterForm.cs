@@ -343,8 +343,8 @@ internal sealed class PresenterForm : Form
                 var destination = Path.Combine(AppPaths.DataRoot, "logs", "startup-preview.png");
                 Directory.CreateDirectory(Path.GetDirectoryName(destination)!);
                 // The stream must stay open until CapturePreviewAsync finishes writing, which is
-                // why it is disposed with await using.
-                await using var stream = File.Create(destination);
+                // why it is disposed at the end of this block.
+                using var stream = File.Create(destination);
                 await browser.CoreWebView2.CapturePreviewAsync(
                     CoreWebView2CapturePreviewImageFormat.Png,
                     stream);
