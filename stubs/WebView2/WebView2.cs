@@ -82,9 +82,11 @@ namespace Microsoft.Web.WebView2.Core
 
         public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
-        public event EventHandler<CoreWebView2NewWindowRequestedEventArgs> NewWindowRequested;
         public event EventHandler<CoreWebView2WebMessageReceivedEventArgs> WebMessageReceived;
+#pragma warning disable CS0067 // no page opens a window here, and there is no browser process to fail
+        public event EventHandler<CoreWebView2NewWindowRequestedEventArgs> NewWindowRequested;
         public event EventHandler<CoreWebView2ProcessFailedEventArgs> ProcessFailed;
+#pragma warning restore CS0067
 
         public void SetVirtualHostNameToFolderMapping(string hostName, string folderPath, CoreWebView2HostResourceAccessKind accessKind) =>
             mappedFolders[hostName] = folderPath;
