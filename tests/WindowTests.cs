@@ -23,4 +23,13 @@ public class WindowTests
 
         Assert.Equal(original, File.ReadAllText(Directory.GetFiles(Path.Combine(folder.Path, ".zensatra-backup")).Single()));
     }
+
+    [Fact]
+    public void SlideTypeListShowsGermanLabels()
+    {
+        static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
+        using var composer = new PresentationComposerForm(null);
+
+        Assert.Equal("Bild", All(composer).OfType<ComboBox>().Single().GetItemText(SlideKind.Image));
+    }
 }

@@ -31,7 +31,7 @@ internal sealed class PresentationComposerForm : Form
         slideList = new ListBox { Dock = DockStyle.Fill };
         presentationTitle = new TextBox { Dock = DockStyle.Fill };
         presentationHeader = new TextBox { Dock = DockStyle.Fill };
-        kind = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
+        kind = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
         title = new TextBox { Dock = DockStyle.Fill };
         body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
         source = new TextBox { Dock = DockStyle.Fill };

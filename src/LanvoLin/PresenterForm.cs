@@ -44,6 +44,7 @@ internal sealed class PresenterForm : Form
     private readonly ToolStripButton reloadButton = new("Neu laden");
     private readonly ToolStripButton openButton = new("Öffnen");
     private readonly ToolStripButton editButton = new("Bearbeiten");
+    private readonly ToolStripButton composeButton = new("Zusammenstellen");
     private readonly ToolStripButton folderButton = new("Ordner");
     private readonly ToolStripButton fullscreenButton = new("Vollbild");
 
@@ -78,6 +79,7 @@ internal sealed class PresenterForm : Form
         {
             openButton,
             editButton,
+            composeButton,
             new ToolStripSeparator(),
             backButton,
             forwardButton,
@@ -94,6 +96,7 @@ internal sealed class PresenterForm : Form
 
         openButton.Click += (_, _) => ChooseContent();
         editButton.Click += async (_, _) => await ToggleEditorAsync();
+        composeButton.Click += (_, _) => OpenComposer();
         backButton.Click += (_, _) => { if (browser.CanGoBack) browser.GoBack(); };
         forwardButton.Click += (_, _) => { if (browser.CanGoForward) browser.GoForward(); };
         reloadButton.Click += (_, _) => browser.Reload();
@@ -241,6 +244,17 @@ internal sealed class PresenterForm : Form
         browser.CoreWebView2.Navigate("https://gva.local/" + Uri.EscapeDataString(startDocument));
         locationLabel.Text = contentRoot;
         browser.Focus();
+    }
+
+    /// <summary>
+    /// The composer opens on the current content folder; "Speichern und anzeigen" ends it with OK
+    /// and the saved presentation is shown here.
+    /// </summary>
+    private void OpenComposer()
+    {
+        using var composer = new PresentationComposerForm(contentRoot);
+        if (composer.ShowDialog(this) == DialogResult.OK)
+            LoadLocalContent(composer.PreviewPath!);
     }
 
     private void HandleNavigationStarting(object? sender, CoreWebView2NavigationStartingEventArgs args)
