@@ -31,14 +31,18 @@
     status.style.color = isError ? '#ff9b9b' : '#8ed8ff';
   }
 
+  function unmark(root) {
+    root.querySelectorAll('[' + marker + ']').forEach(element => {
+      element.removeAttribute('contenteditable');
+      element.removeAttribute(marker);
+    });
+  }
+
   /** The document as it is to be saved: with its doctype, without the bar and the editing attributes. */
   function savedHtml() {
     const copy = document.documentElement.cloneNode(true);
     copy.querySelectorAll('#' + bar.id).forEach(element => element.remove());
-    copy.querySelectorAll('[' + marker + ']').forEach(element => {
-      element.removeAttribute('contenteditable');
-      element.removeAttribute(marker);
-    });
+    unmark(copy);
     const doctype = document.doctype ? new XMLSerializer().serializeToString(document.doctype) + '\n' : '';
     return doctype + copy.outerHTML;
   }
@@ -55,10 +59,7 @@
 
   function disable() {
     active = false;
-    document.querySelectorAll('[' + marker + ']').forEach(element => {
-      element.removeAttribute('contenteditable');
-      element.removeAttribute(marker);
-    });
+    unmark(document);
     bar.remove();
     post({ type: 'editor-closed' });
   }
