@@ -8,11 +8,7 @@ public class ProgramTests
         using var folder = new TestFolder();
         string target = Path.Combine(folder.Path, "projekt");
 
-        using (var process = folder.Start("--self-test", target))
-        {
-            process.WaitForExit();
-            Assert.Equal(0, process.ExitCode);
-        }
+        Assert.Equal(0, folder.Run("--self-test", target));
 
         foreach (string name in new[] { "index.html", "presenter.css", "presenter.js" })
             Assert.True(File.Exists(Path.Combine(target, name)), name);
@@ -27,10 +23,7 @@ public class ProgramTests
         using var folder = new TestFolder();
         Directory.CreateDirectory(Path.Combine(folder.Path, "index.html"));
 
-        using var process = folder.Start("--self-test", folder.Path);
-        process.WaitForExit();
-
-        Assert.Equal(1, process.ExitCode);
+        Assert.Equal(1, folder.Run("--self-test", folder.Path));
         Assert.StartsWith("chat=LanvoLin ", File.ReadAllText(Path.Combine(folder.Path, "self-test-error.txt")));
     }
 
@@ -39,8 +32,7 @@ public class ProgramTests
     {
         using var folder = new TestFolder();
 
-        using (var process = folder.Start("--editor-self-test"))
-            process.WaitForExit();
+        folder.Run("--editor-self-test");
 
         Assert.Contains("Editor-Selbsttest erfolgreich: slides=1; kind=Website; source=https://example.invalid/presentation", folder.Log);
     }
@@ -50,8 +42,7 @@ public class ProgramTests
     {
         using var folder = new TestFolder();
         string project = Path.Combine(folder.Path, "projekt");
-        using (var selfTest = folder.Start("--self-test", project))
-            selfTest.WaitForExit();
+        folder.Run("--self-test", project);
 
         using var presenter = folder.Start(project);
         try
@@ -64,6 +55,6 @@ public class ProgramTests
         }
 
         Assert.Contains("Seite geladen: LanvoLin Selbsttest | https://gva.local/index.html", folder.Log);
-        Assert.True(new FileInfo(Path.Combine(folder.Path, "ZensatraSoftware", "LanvoLin", "logs", "startup-preview.png")).Length > 0);
+        Assert.True(new FileInfo(Path.Combine(Path.GetDirectoryName(folder.LogPath)!, "startup-preview.png")).Length > 0);
     }
 }

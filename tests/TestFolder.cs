@@ -25,6 +25,14 @@ internal sealed class TestFolder : IDisposable
         return Process.Start(start)!;
     }
 
+    /// <summary>Runs LanvoLin.exe to its end and returns its exit code.</summary>
+    public int Run(params string[] arguments)
+    {
+        using var process = Start(arguments);
+        process.WaitForExit();
+        return process.ExitCode;
+    }
+
     /// <summary>Waits up to a minute for the condition; forms created on this thread keep running.</summary>
     public static void WaitFor(Func<bool> condition)
     {
