@@ -325,7 +325,7 @@ internal sealed class PresentationComposerForm : Form
     /// <summary>
     /// Writes the editor fields back into the document. With no slide selected it creates the first
     /// slide from whatever was typed, so a user who fills the fields before pressing "+ Text" does
-    /// not lose the input.
+    /// not lose the input; with nothing chosen or typed it creates none.
     /// </summary>
     private void ApplyFields()
     {
@@ -335,6 +335,7 @@ internal sealed class PresentationComposerForm : Form
         int index = slideList.SelectedIndex;
         if (index < 0)
         {
+            if (kind.SelectedItem is null && new[] { title.Text, body.Text, source.Text, caption.Text }.All(string.IsNullOrWhiteSpace)) return;
             // Without an explicit type, an absolute http or https address in the source field
             // yields a website slide, anything else a text slide.
             SlideKind requestedKind = kind.SelectedItem is SlideKind explicitKind
@@ -381,8 +382,9 @@ internal sealed class PresentationComposerForm : Form
             || IsWebUrl(source.Text))
         {
             var menu = new ContextMenuStrip();
-            menu.Items.Add("Lokale HTML-Datei auswählen", null, (_, _) => ChooseSource());
+            menu.Items.Add("Lokale HTML-Datei auswählen", null, (_, _) => { kind.SelectedItem ??= SlideKind.Website; ChooseSource(); });
             menu.Items.Add("URL aus Zwischenablage übernehmen", null, (_, _) => PasteWebsiteUrl());
+            menu.Closed += (_, _) => BeginInvoke(new Action(menu.Dispose));
             menu.Show(anchor, new Point(0, anchor.Height));
             return;
         }

@@ -222,9 +222,9 @@ internal static class PresentationProject
 
     private const string JavaScript = """
 (()=>{const slides=[...document.querySelectorAll('.slide')],page=document.querySelector('#page');let current=0;
-function show(next){current=(next+slides.length)%slides.length;slides.forEach((s,i)=>s.classList.toggle('is-active',i===current));const frame=slides[current].querySelector('iframe[data-src]');if(frame&&!frame.src)frame.src=frame.dataset.src;page.textContent=`Seite ${current+1} / ${slides.length}`;}
+function show(next){if(!slides.length)return;current=(next+slides.length)%slides.length;slides.forEach((s,i)=>s.classList.toggle('is-active',i===current));const frame=slides[current].querySelector('iframe[data-src]');if(frame&&!frame.src)frame.src=frame.dataset.src;page.textContent=`Seite ${current+1} / ${slides.length}`;}
 document.querySelector('#previous').onclick=()=>show(current-1);document.querySelector('#next').onclick=()=>show(current+1);
 document.querySelector('#fullscreen').onclick=()=>document.fullscreenElement?document.exitFullscreen():document.documentElement.requestFullscreen();
-addEventListener('keydown',e=>{if(['ArrowRight','PageDown',' '].includes(e.key))show(current+1);else if(['ArrowLeft','PageUp'].includes(e.key))show(current-1);});show(0);})();
+addEventListener('keydown',e=>{if(['ArrowRight','PageDown',' '].includes(e.key)){e.preventDefault();show(current+1);}else if(['ArrowLeft','PageUp'].includes(e.key))show(current-1);});show(0);})();
 """;
 }

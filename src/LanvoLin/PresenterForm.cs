@@ -8,7 +8,7 @@ namespace LanvoLin;
 
 /// <summary>
 /// Main window that shows a local HTML presentation in WebView2 through a virtual host mapping,
-/// with a toolbar, fullscreen mode, and an injected in-page editor that saves back to the start
+/// with a toolbar, fullscreen mode, and an injected in-page editor that saves back to the shown
 /// document.
 /// </summary>
 internal sealed class PresenterForm : Form
@@ -53,6 +53,7 @@ internal sealed class PresenterForm : Form
     private bool fullscreen;
     private FormBorderStyle previousBorderStyle;
     private Rectangle previousBounds;
+    private FormWindowState previousWindowState;
     private bool previousTopMost;
     private bool capturedFirstView;
     private bool editorActive;
@@ -266,7 +267,12 @@ internal sealed class PresenterForm : Form
         // pages. Everything else is cancelled and handed to OpenExternal.
         if (target.Host.Equals(LocalHost, StringComparison.OrdinalIgnoreCase) ||
             target.Scheme.Equals("about", StringComparison.OrdinalIgnoreCase))
+        {
+            // The new document comes without the injected editor script, as in LoadLocalContent.
+            editorActive = false;
+            editButton.Text = "Bearbeiten";
             return;
+        }
 
         args.Cancel = true;
         OpenExternal(target.AbsoluteUri);
@@ -319,12 +325,19 @@ internal sealed class PresenterForm : Form
 
         if (!args.IsSuccess)
         {
+            // A navigation cancelled in HandleNavigationStarting, such as an external link opened
+            // outside, also ends here; the page stays and nothing failed.
+            if (args.WebErrorStatus == CoreWebView2WebErrorStatus.OperationCanceled)
+                return;
             AppLog.Write($"Navigation fehlgeschlagen: {args.WebErrorStatus} | {browser.Source}");
             ShowError($"Die Seite konnte nicht geladen werden.\n\n{browser.Source}\n\nFehler: {args.WebErrorStatus}");
             return;
         }
 
         AppLog.Write($"Seite geladen: {browser.CoreWebView2.DocumentTitle} | {browser.Source}");
+        // Links and history can lead to another page of the folder; the editor saves the page shown.
+        if (browser.Source.Host.Equals(LocalHost, StringComparison.OrdinalIgnoreCase))
+            startDocument = Uri.UnescapeDataString(browser.Source.AbsolutePath.TrimStart('/'));
 
         // The start-in-editor request is consumed on the first successful load only. Later
         // navigations do not re-inject the editor.
@@ -407,8 +420,8 @@ internal sealed class PresenterForm : Form
     }
 
     /// <summary>
-    /// Saves border style, bounds and TopMost before entering fullscreen and restores exactly those
-    /// on exit. The toolbar is hidden while fullscreen.
+    /// Saves border style, bounds, window state and TopMost before entering fullscreen and restores
+    /// exactly those on exit. The toolbar is hidden while fullscreen.
     /// </summary>
     private void ToggleFullscreen()
     {
@@ -416,6 +429,7 @@ internal sealed class PresenterForm : Form
         {
             previousBorderStyle = FormBorderStyle;
             previousBounds = Bounds;
+            previousWindowState = WindowState;
             previousTopMost = TopMost;
 
             FormBorderStyle = FormBorderStyle.None;
@@ -433,6 +447,7 @@ internal sealed class PresenterForm : Form
             TopMost = previousTopMost;
             FormBorderStyle = previousBorderStyle;
             Bounds = previousBounds;
+            WindowState = previousWindowState;
             toolbar.Visible = true;
             fullscreen = false;
         }
@@ -556,7 +571,7 @@ internal sealed class PresenterForm : Form
         try
         {
             var extension = Path.GetExtension(targetPath);
-            // Only .html or .htm start documents are overwritten. Anything else ends in the error
+            // Only .html or .htm documents are overwritten. Anything else ends in the error
             // path and the file is left untouched.
             if (!extension.Equals(".html", StringComparison.OrdinalIgnoreCase) &&
                 !extension.Equals(".htm", StringComparison.OrdinalIgnoreCase))

@@ -5,9 +5,9 @@ namespace LanvoLin;
 
 internal static class StartupChecks {
     public static void WarnIfTemporaryStorageIsFull() {
-        // TMP often matches GetTempPath, so duplicates are dropped case-insensitively and each
-        // folder is checked at most once.
-        foreach (string path in new[] { Path.GetTempPath(), Environment.GetEnvironmentVariable("TMP") }.Where(path => !string.IsNullOrWhiteSpace(path)).Distinct(StringComparer.OrdinalIgnoreCase)) {
+        // TMP often matches GetTempPath, so duplicates are dropped case-insensitively, with or
+        // without a trailing separator, and each folder is checked at most once.
+        foreach (string path in new[] { Path.GetTempPath(), Environment.GetEnvironmentVariable("TMP") }.Where(path => !string.IsNullOrWhiteSpace(path)).Select(path => path!.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar).Distinct(StringComparer.OrdinalIgnoreCase)) {
             try {
                 var root = Path.GetPathRoot(Path.GetFullPath(path!));
                 if (string.IsNullOrWhiteSpace(root)) continue;

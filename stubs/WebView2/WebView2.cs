@@ -113,8 +113,12 @@ namespace Microsoft.Web.WebView2.Core
         {
             var starting = new CoreWebView2NavigationStartingEventArgs(target.AbsoluteUri);
             NavigationStarting?.Invoke(this, starting);
+            // As in the real control, a cancelled navigation still completes, unsuccessfully.
             if (starting.Cancel)
+            {
+                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled));
                 return;
+            }
 
             enterHistory();
             string file = mappedFolders.TryGetValue(target.Host, out var folder)
@@ -182,7 +186,7 @@ namespace Microsoft.Web.WebView2.Core
 
     public enum CoreWebView2ProcessFailedKind { BrowserProcessExited, RenderProcessExited }
 
-    public enum CoreWebView2WebErrorStatus { Unknown, HostNameNotResolved, ErrorHttpInvalidServerResponse }
+    public enum CoreWebView2WebErrorStatus { Unknown, HostNameNotResolved, ErrorHttpInvalidServerResponse, OperationCanceled }
 
     public enum CoreWebView2HostResourceAccessKind { Allow }
 
