@@ -74,7 +74,7 @@ internal sealed class PresentationComposerForm : Form
         // An existing manifest in the current content folder is opened automatically.
         if (!string.IsNullOrWhiteSpace(currentContentRoot))
         {
-            var suggested = Path.Combine(currentContentRoot, "presentation.zensatra.json");
+            var suggested = Path.Combine(currentContentRoot, PresentationProject.ManifestName);
             if (File.Exists(suggested)) OpenManifest(suggested);
         }
         RefreshList();

@@ -14,9 +14,8 @@ namespace LanvoLin;
 internal sealed class PresenterForm : Form
 {
     /// <summary>
-    /// Must match the host in the URL built in LoadLocalContent and the check in
-    /// HandleNavigationStarting. Any other host is treated as external and opened in the system
-    /// browser.
+    /// The host that LoadLocalContent maps the content folder to and HandleNavigationStarting keeps
+    /// inside the view. Any other host is treated as external and opened in the system browser.
     /// </summary>
     private const string LocalHost = "gva.local";
 
@@ -242,7 +241,7 @@ internal sealed class PresenterForm : Form
             CoreWebView2HostResourceAccessKind.Allow);
 
         // Only the file name is escaped. The document always sits at the root of the mapped host.
-        browser.CoreWebView2.Navigate("https://gva.local/" + Uri.EscapeDataString(startDocument));
+        browser.CoreWebView2.Navigate("https://" + LocalHost + "/" + Uri.EscapeDataString(startDocument));
         locationLabel.Text = contentRoot;
         browser.Focus();
     }
