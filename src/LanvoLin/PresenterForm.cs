@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Text.Json;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
-using WinFormsTimer = System.Windows.Forms.Timer;
 
 namespace LanvoLin;
 
