@@ -149,8 +149,7 @@ internal sealed class PresentationComposerForm : Form
         sourceButton.Click += (_, _) => ChooseSourceOrUrl(sourceButton);
         table.Controls.Add(sourceButton, 2, 6);
         AddField(table, 7, "Bildunterschrift", caption);
-        var apply = Button("Änderungen übernehmen", (_, _) => ApplyFields());
-        table.Controls.Add(apply, 1, 8);
+        table.Controls.Add(Button("Änderungen übernehmen", (_, _) => ApplyFields()), 1, 8);
         table.Controls.Add(status, 0, 8);
         table.SetColumnSpan(status, 1);
         return table;
@@ -161,8 +160,7 @@ internal sealed class PresentationComposerForm : Form
         // Before the form is laid out the width can be zero, and no distance can be computed.
         if (workspace.ClientSize.Width <= 0) return;
         // The slide list gets about a third of the width, e.g. 340 of 1000.
-        int requested = (int)Math.Round(workspace.ClientSize.Width * 0.34);
-        SetSafeSplitterDistance(requested);
+        SetSafeSplitterDistance((int)Math.Round(workspace.ClientSize.Width * 0.34));
     }
 
     /// <summary>
@@ -242,8 +240,7 @@ internal sealed class PresentationComposerForm : Form
         // Pending edits of the current slide are saved first; otherwise the reselection after
         // adding would overwrite the fields and discard them.
         if (slideList.SelectedIndex >= 0) ApplyFields();
-        var slide = new SlideDocument { Kind = slideKind, Title = "Neue " + SlideDocument.KindLabel(slideKind) + "folie" };
-        document.Slides.Add(slide);
+        document.Slides.Add(new SlideDocument { Kind = slideKind, Title = "Neue " + SlideDocument.KindLabel(slideKind) + "folie" });
         RefreshList(document.Slides.Count - 1);
     }
 
@@ -340,15 +337,14 @@ internal sealed class PresentationComposerForm : Form
             SlideKind requestedKind = kind.SelectedItem is SlideKind explicitKind
                 ? explicitKind
                 : IsWebUrl(source.Text) ? SlideKind.Website : SlideKind.Text;
-            var firstSlide = new SlideDocument
+            document.Slides.Add(new SlideDocument
             {
                 Kind = requestedKind,
                 Title = string.IsNullOrWhiteSpace(title.Text) ? "Neue Folie" : title.Text.Trim(),
                 Body = body.Text.Trim(),
                 Source = source.Text.Trim(),
                 Caption = caption.Text.Trim()
-            };
-            document.Slides.Add(firstSlide);
+            });
             RefreshList(0);
             status.Text = "Erste Folie angelegt und übernommen";
             return;
@@ -377,7 +373,7 @@ internal sealed class PresentationComposerForm : Form
     /// </summary>
     private void ChooseSourceOrUrl(Control anchor)
     {
-        if (slideList.SelectedIndex < 0 || (kind.SelectedItem is SlideKind selectedKind && selectedKind == SlideKind.Website)
+        if (slideList.SelectedIndex < 0 || kind.SelectedItem is SlideKind.Website
             || IsWebUrl(source.Text))
         {
             var menu = new ContextMenuStrip();

@@ -42,8 +42,7 @@ internal static class PresentationProject
         // UTF-8 without a byte order mark. Load reads it back as UTF-8.
         File.WriteAllText(manifestPath, JsonSerializer.Serialize(document, JsonOptions), new UTF8Encoding(false));
 
-        string html = RenderHtml(document);
-        File.WriteAllText(Path.Combine(targetFolder, "index.html"), html, new UTF8Encoding(false));
+        File.WriteAllText(Path.Combine(targetFolder, "index.html"), RenderHtml(document), new UTF8Encoding(false));
 
         File.WriteAllText(Path.Combine(targetFolder, "presenter.css"), Css, new UTF8Encoding(false));
         File.WriteAllText(Path.Combine(targetFolder, "presenter.js"), JavaScript, new UTF8Encoding(false));

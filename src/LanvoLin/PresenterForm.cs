@@ -123,11 +123,10 @@ internal sealed class PresenterForm : Form
     {
         try
         {
-            var userDataFolder = AppPaths.WebViewState;
-            Directory.CreateDirectory(userDataFolder);
+            Directory.CreateDirectory(AppPaths.WebViewState);
             // Uses a per-app user data folder, so browser state such as cache and storage stays
             // out of the install directory.
-            var environment = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
+            var environment = await CoreWebView2Environment.CreateAsync(null, AppPaths.WebViewState);
             await browser.EnsureCoreWebView2Async(environment);
 
             browser.CoreWebView2.Settings.AreDefaultContextMenusEnabled = true;

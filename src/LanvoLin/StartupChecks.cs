@@ -9,7 +9,7 @@ internal static class StartupChecks {
         // without a trailing separator, and each folder is checked at most once.
         foreach (string path in new[] { Path.GetTempPath(), Environment.GetEnvironmentVariable("TMP") }.Where(path => !string.IsNullOrWhiteSpace(path)).Select(path => path!.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar).Distinct(StringComparer.OrdinalIgnoreCase)) {
             try {
-                var root = Path.GetPathRoot(Path.GetFullPath(path!));
+                var root = Path.GetPathRoot(Path.GetFullPath(path));
                 if (string.IsNullOrWhiteSpace(root)) continue;
                 var volume = new DriveInfo(root);
                 // Warns only below 1 MiB (1,048,576 bytes) free; it warns but never stops startup.
