@@ -47,7 +47,7 @@ internal sealed class PresenterForm : Form
     private readonly ToolStripButton fullscreenButton = new("Vollbild");
 
     private string? contentRoot;
-    private string startDocument = "index.html";
+    private string currentDocument = "index.html";
     private bool fullscreen;
     private FormBorderStyle previousBorderStyle;
     private Rectangle previousBounds;
@@ -224,10 +224,10 @@ internal sealed class PresenterForm : Form
             return;
         }
 
-        // contentRoot and startDocument together name the file that SaveEditedPresentationAsync
+        // contentRoot and currentDocument together name the file that SaveEditedPresentationAsync
         // overwrites.
         contentRoot = Path.GetDirectoryName(Path.GetFullPath(path));
-        startDocument = Path.GetFileName(path);
+        currentDocument = Path.GetFileName(path);
         // A new navigation discards any injected editor script, so the editor state and button
         // text are reset with it.
         editorActive = false;
@@ -239,7 +239,7 @@ internal sealed class PresenterForm : Form
             CoreWebView2HostResourceAccessKind.Allow);
 
         // Only the file name is escaped. The document always sits at the root of the mapped host.
-        browser.CoreWebView2.Navigate("https://" + LocalHost + "/" + Uri.EscapeDataString(startDocument));
+        browser.CoreWebView2.Navigate("https://" + LocalHost + "/" + Uri.EscapeDataString(currentDocument));
         locationLabel.Text = contentRoot;
         browser.Focus();
     }
@@ -334,7 +334,7 @@ internal sealed class PresenterForm : Form
         AppLog.Write($"Seite geladen: {browser.CoreWebView2.DocumentTitle} | {browser.Source}");
         // Links and history can lead to another page of the folder; the editor saves the page shown.
         if (browser.Source.Host.Equals(LocalHost, StringComparison.OrdinalIgnoreCase))
-            startDocument = Uri.UnescapeDataString(browser.Source.AbsolutePath.TrimStart('/'));
+            currentDocument = Uri.UnescapeDataString(browser.Source.AbsolutePath.TrimStart('/'));
 
         // The start-in-editor request is consumed on the first successful load only. Later
         // navigations do not re-inject the editor.
@@ -563,7 +563,7 @@ internal sealed class PresenterForm : Form
             return;
         }
 
-        var targetPath = Path.Combine(contentRoot, startDocument);
+        var targetPath = Path.Combine(contentRoot, currentDocument);
 
         try
         {
