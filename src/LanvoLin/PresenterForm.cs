@@ -228,10 +228,6 @@ internal sealed class PresenterForm : Form
         // overwrites.
         contentRoot = Path.GetDirectoryName(Path.GetFullPath(path));
         currentDocument = Path.GetFileName(path);
-        // A new navigation discards any injected editor script, so the editor state and button
-        // text are reset with it.
-        editorActive = false;
-        editButton.Text = "Bearbeiten";
 
         browser.CoreWebView2.SetVirtualHostNameToFolderMapping(
             LocalHost,
@@ -265,7 +261,8 @@ internal sealed class PresenterForm : Form
         if (target.Host.Equals(LocalHost, StringComparison.OrdinalIgnoreCase) ||
             target.Scheme.Equals("about", StringComparison.OrdinalIgnoreCase))
         {
-            // The new document comes without the injected editor script, as in LoadLocalContent.
+            // A new navigation discards any injected editor script, so the editor state and button
+            // text are reset with it.
             editorActive = false;
             editButton.Text = "Bearbeiten";
             return;
